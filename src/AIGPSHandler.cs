@@ -85,8 +85,8 @@ public class AIGPSHandler : MonoBehaviour {
 			GPSTrail.SetWidth (1f * (MinimapManager.Instance.ZoomLevel), 1f * (MinimapManager.Instance.ZoomLevel));
 		}
 
-		//If it has updated once and we dont need to update it per frame, stop here
-		if (!NeedsUpdatingPerFrame && HasUpdatedOnce) {
+		//If it has updated once and the path has been drawn, stop here until SetDestination
+		if (HasPathBeenDrawn && HasUpdatedOnce) {
 			return;
 		}
 

@@ -86,6 +86,7 @@ public class AIHandler : MonoBehaviour {
 		}
 		
 		transform.rotation = InitialRotation;
+		lastRestoredTime = Time.time;
 		colls = new List<Collider>();
 		updateReason = reasonType.recover;
 	}
@@ -355,7 +356,7 @@ public class AIHandler : MonoBehaviour {
 			if (obastacleLeft && !obstacleRight) {
 				
 				if (headOnAngleOver45) {
-					WantedAngle = -magicAngle;
+					WantedAngle = magicAngle;
 					WantedBrake = BrakeTimer;
 				} else {
 					WantedBrake = BrakeTimer;

@@ -26,10 +26,9 @@ public class Backscreen_Manager : MonoBehaviour
 
     private void Update()
     {   
-		// Back is ignored while any other overlay or load is active. Once the backscreen is open
-		// it counts as an overlay too, so a second Escape press does not reach closeWindow from
-		// here.
-		if(!StateManager.backscreenAvailable)
+		// Back is ignored while any other overlay or load is active; an open backscreen still
+		// takes Escape, which closes it.
+		if(!StateManager.backscreenAvailable && !windowState)
 		{
 			return;
 		}

@@ -72,7 +72,7 @@ public class CarDisplay : MonoBehaviour{
 	// Update is called once per frame
 	public void Update () 
 	{
-	
+		tick();
 	}
 	public void LateUpdate()
 	{

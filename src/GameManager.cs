@@ -541,9 +541,9 @@ public class GameManager : MonoBehaviour {
     }
 
     public void selectVehicle(int vehicleID) {
-        // Accepts IDs up to and including availableVehicles.Count; spawnVehicle indexes the list
-        // directly with its id.
-        if (vehicleID <= availableVehicles.Count)
+        // Accepts IDs below availableVehicles.Count, since spawnVehicle indexes the list directly
+        // with its id.
+        if (vehicleID < availableVehicles.Count)
             selectedVehicle = vehicleID;
     }
 

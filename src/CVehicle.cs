@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CVehicle : MonoBehaviour {
+	public bool isChaseBike;
+	public bool updateFromSwitch;
+}

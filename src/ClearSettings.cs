@@ -1,0 +1,3 @@
+public class ClearSettings {
+	public static bool inScreenieMode = false;
+}

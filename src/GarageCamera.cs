@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GarageCamera : MonoBehaviour {
+	public static GarageCamera self;
+
+	void Awake() {
+		self = this;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks an object that spawning removes this component from.
+/// </summary>
+public class ObjectHide : MonoBehaviour {
+}
