@@ -28,14 +28,12 @@ public static class Scenes
         return go;
     }
 
-    static T Label<T>(string name, Transform parent, string text = "") where T : UILabel, new()
+    static UILabel Label(string name, Transform parent, string text = "")
     {
-        T label = Make(name, parent).AddComponent<T>();
+        UILabel label = Make(name, parent).AddComponent<UILabel>();
         label.text = text;
         return label;
     }
-
-    static UILabel Label(string name, Transform parent, string text = "") { return Label<UILabel>(name, parent, text); }
 
     static Collider Trigger(GameObject go)
     {
@@ -102,9 +100,9 @@ public static class Scenes
         CarDisplay display = panel.AddComponent<CarDisplay>();
         Moo_Purchase purchase = display.mooPurchase = panel.AddComponent<Moo_Purchase>();
         purchase.sub_cars = Make("sub_cars", panel.transform, false);
-        foreach (string name in new[] { "prev", "next", "playCar", "back_normal" })
+        foreach (string name in new[] { "prev", "next", "back_normal" })
             Button("btn_" + name, panel, name, "buttonPressed");
-        display.btn_play = GameObject.Find("btn_playCar") ?? FindChild(panel, "btn_playCar");
+        display.btn_play = Button("btn_playCar", panel, "playCar", "buttonPressed").gameObject;
         display.buyButtonString = Button("btn_buy", panel, "", "buyItem");
         display.btn_buy = display.buyButtonString.gameObject;
         display.txt_bought = Label("txt_bought", panel.transform, "Bought");
@@ -123,13 +121,6 @@ public static class Scenes
             display.dragButtons.Add(drag);
         }
         return panel;
-    }
-
-    static GameObject FindChild(GameObject parent, string name)
-    {
-        foreach (Transform t in parent.transform)
-            if (t.name == name) return t.gameObject;
-        return null;
     }
 
     static ClickSendString Button(string name, GameObject panel, string text, string method)
@@ -160,21 +151,15 @@ public static class Scenes
         mc._garageSliderTraction = figure - 0.2f;
         go.AddComponent<CarMain>();
         CarControl control = go.AddComponent<CarControl>();
-        NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
-        AIHandler ai = go.AddComponent<AIHandler>();
+        AIHandler ai = Driver(go);
         ai.aggressiveDriving = true;
-        ai.NavAgent = agent;
+        ai.NavGPS.enabled = false;
         if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
         else
         {
             ai.CarControlScript = control;
             ai.CarDamageScript = go.AddComponent<CarDamage>();
         }
-        AIGPSHandler gps = ai.NavGPS = go.AddComponent<AIGPSHandler>();
-        gps.NavAgent = agent;
-        gps.SelfAI = ai;
-        gps.GPSTrail = go.AddComponent<LineRenderer>();
-        gps.enabled = false;
         go.AddComponent<CVehicle>();
         return go;
     }
@@ -266,15 +251,22 @@ public static class Scenes
         GameObject triggers = Make("CarTriggers", go.transform);
         triggers.tag = "CarTriggers";
         Trigger(triggers);
+        AIHandler ai = Driver(go);
+        ai.CarControlScript = go.AddComponent<CarControl>();
+        ai.CarDamageScript = go.AddComponent<CarDamage>();
+    }
+
+    /// <summary>An AI driver with its navigation agent and its GPS trail.</summary>
+    static AIHandler Driver(GameObject go)
+    {
         NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
         AIHandler ai = go.AddComponent<AIHandler>();
         ai.NavAgent = agent;
-        ai.CarControlScript = go.AddComponent<CarControl>();
-        ai.CarDamageScript = go.AddComponent<CarDamage>();
         AIGPSHandler gps = ai.NavGPS = go.AddComponent<AIGPSHandler>();
         gps.NavAgent = agent;
         gps.SelfAI = ai;
         gps.GPSTrail = go.AddComponent<LineRenderer>();
+        return ai;
     }
 
     /// <summary>A fence on the Ignore Raycast layer, held upright until the player's car knocks it over.</summary>

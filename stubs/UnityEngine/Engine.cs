@@ -47,7 +47,6 @@ namespace UnityEngine
         internal static int building;
         internal static bool quit;
         internal static bool inFixed;
-        internal static bool endOfFrame;
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
         internal static void Reset()
@@ -128,9 +127,7 @@ namespace UnityEngine
             SendAll("Update", false);
             ResumeWaiting(false);
             SendAll("LateUpdate", false);
-            endOfFrame = true;
             ResumeWaiting(true);
-            endOfFrame = false;
             foreach (Object o in pendingDestroy.ToArray()) Object.DestroyImmediate(o);
             pendingDestroy.Clear();
             keys.Clear();
