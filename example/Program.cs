@@ -8,7 +8,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        string prefs = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".citydriver_prefs");
+        string prefs = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".driving_game_prefs");
         Scenes.Start(prefs);
         Commands.Frames(1);
         string line;

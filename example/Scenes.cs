@@ -58,7 +58,7 @@ public static class Scenes
         instructor.carStars = new[] { 0, 2, 4 };
 
         game.MoreGames_URL = "https://example.com/more-games";
-        game.Analytics_BundleID = "com.example.citydriver";
+        game.Analytics_BundleID = "com.example.drivinggame";
         game.stuntsEnabled = true;
         game.combosEnabled = true;
 
@@ -153,6 +153,7 @@ public static class Scenes
         CarControl control = go.AddComponent<CarControl>();
         AIHandler ai = Driver(go);
         ai.aggressiveDriving = true;
+        ai.enabled = false;
         ai.NavGPS.enabled = false;
         if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
         else
@@ -194,7 +195,8 @@ public static class Scenes
         float[,] points = { { 0, 0 }, { 0, 60 }, { 60, 60 }, { 60, 0 } };
         for (int i = 0; i < points.GetLength(0); i++) Make("Waypoint_" + i, loop, true, points[i, 0], 0f, points[i, 1]);
         spawner.groups = new[] { loop };
-        TrafficCar();
+        Traffic("TrafficCar", false, 0, 0f);
+        Traffic("TrafficBike", true, 2, 10f);
         for (int i = 1; i <= 6; i++) Make("x_BEACON" + i);
 
         Fence("Fence", 100f, false);
@@ -241,10 +243,10 @@ public static class Scenes
         return target;
     }
 
-    /// <summary>A traffic car on loop 0, driven by AIHandler, with the trigger other drivers see it by.</summary>
-    static void TrafficCar()
+    /// <summary>A traffic car or bike on loop 0, driven by AIHandler from its own first waypoint, with the trigger other drivers see it by.</summary>
+    static void Traffic(string name, bool bike, int firstWaypoint, float x)
     {
-        GameObject go = Make("TrafficCar", null, true, 0f, 0f, -10f);
+        GameObject go = Make(name, null, true, x, 0f, -10f);
         go.tag = "AIVehicle";
         go.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
         Trigger(go);
@@ -252,8 +254,13 @@ public static class Scenes
         triggers.tag = "CarTriggers";
         Trigger(triggers);
         AIHandler ai = Driver(go);
-        ai.CarControlScript = go.AddComponent<CarControl>();
-        ai.CarDamageScript = go.AddComponent<CarDamage>();
+        ai.currentWaypoint = ai.initialWaypoint = firstWaypoint;
+        if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
+        else
+        {
+            ai.CarControlScript = go.AddComponent<CarControl>();
+            ai.CarDamageScript = go.AddComponent<CarDamage>();
+        }
     }
 
     /// <summary>An AI driver with its navigation agent and its GPS trail.</summary>

@@ -244,6 +244,8 @@ public class AIHandler : MonoBehaviour {
 			// An override target takes priority over the waypoint sequence; the index advances
 			// only for nearCorner, so recover recomputes the same waypoint.
 			StoredDestination = overrideTarget != null ? overrideTarget.transform.position : SimpleTrafficSpawner.posForWaypoint(currentGroup, currentWaypoint);	
+			// With an override target there is no next waypoint, so the leg after it is taken as straight on.
+			AfterDestination = overrideTarget != null ? StoredDestination + (StoredDestination - _transform.position) : SimpleTrafficSpawner.posForWaypoint(currentGroup, currentWaypoint + 1);
 			NavAgent.CalculatePath(StoredDestination, StoredPath);
 			
 			if (NavGPS != null) {

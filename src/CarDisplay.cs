@@ -52,7 +52,7 @@ public class CarDisplay : MonoBehaviour{
 	private static bool enableBilling = true;
 
 	// Use this for initialization
-	public void Start () 
+	public void OnEnable () 
 	{
 		currentCarID = GameManager.cachedVehicleID;
 

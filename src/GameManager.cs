@@ -471,6 +471,7 @@ public class GameManager : MonoBehaviour {
                 removeAllPrefabs();
                 Screen_Manager.Instance.Element_ChangeControls();
                 score = 0;
+                playerInGame = true;
                 levelWasSelected = true;
                 break;
             case "scene_Main":

@@ -503,6 +503,7 @@ public class MissionHandler : MonoBehaviour {
 		qq.GetComponent<CarControl> ().isAI = true;
 		(qq.GetComponent<AIHandler> ()).playerTeam = isFriendly;
 
+		(qq.GetComponent<AIHandler> ()).enabled = true;
 		(qq.GetComponent<AIGPSHandler> ()).enabled = true;
 
 		qq.GetComponent<CVehicle> ().isChaseBike = true;

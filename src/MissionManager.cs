@@ -37,6 +37,7 @@ public class MissionManager : MonoBehaviour {
 	public static void RegisterMission(MissionHandler m) {
 		missions.Add(m);
 		m.init();
+		CollectyCoin.dirtyCache();
 	}
 
 	public static void ClearMissions() {
@@ -50,8 +51,8 @@ public class MissionManager : MonoBehaviour {
 		}
 
 		currentMission = m;
-		m.begin();
 		m.setupChase();
+		m.begin();
 	}
 
 	public static void MissionEnded(MissionHandler m, bool wasCanceled) {

@@ -19,6 +19,8 @@ public class Moo_Purchase : MonoBehaviour {
 
 	public void loadCar(int id, bool isStunt) {
 		GameManager.cachedVehicleID = id;
+		GameManager.Instance.selectVehicle(id);
+		GameManager.Instance.playerInGarage = false;
 		GameManager.Instance.carChanged();
 		Screen_Manager.Instance.Screen_MainGame(isStunt);
 	}

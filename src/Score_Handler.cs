@@ -17,12 +17,12 @@ public class Score_Handler : MonoBehaviour
 	}
 	
 	// Use this for initialization
-	void Start ()
+	void OnEnable ()
 	{
 		// If stunts are not enabled, destroy this!!
 		if (!GameManager.Instance.stuntsEnabled)
 		{
-			// This runs in Start rather than Awake, so Instance has already been set to this
+			// This runs in OnEnable, after Awake, so Instance has already been set to this
 			// object before it is destroyed.
 			DestroyImmediate(gameObject);
 			return;

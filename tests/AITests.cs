@@ -17,7 +17,6 @@ public class AITests
     {
         World.Start();
         World.Round();
-        Motorcycle_Controller.playerCar.GetComponent<AIHandler>().enabled = false;
         World.Run("trigger TrafficCar player");
         World.Frames(150);
     }
@@ -66,18 +65,32 @@ public class AITests
         }
         Assert.Equal(-0.25f, Inputs.steerInput, 3);
 
-        // The player's bike: its own AI writes bike inputs.
-        BikeControl bike = Motorcycle_Controller.playerCar.GetComponent<BikeControl>();
+        // The traffic bike, made aggressive: into the loop's right-angle corner it brakes 0.2 and
+        // pulls the handbrake on alternate frames; on a straight-on leg it brakes from its steering alone.
+        Transform trafficBike = GameObject.Find("TrafficBike").transform;
+        trafficBike.GetComponent<AIHandler>().aggressiveDriving = true;
+        BikeControl bike = trafficBike.GetComponent<BikeControl>();
         HashSet<float> handbrake = new HashSet<float>();
+        trafficBike.position = V(20f, 60f);
         for (int i = 0; i < 12; i++)
         {
             World.Frames(1);
             handbrake.Add(bike.AI_HANDBRAKE);
         }
-        Assert.Equal(-1f, bike.AI_STEER);
         Assert.Equal(1f, bike.AI_ACCEL);
         Assert.Equal(0.2f, bike.AI_BRAKE, 3);
         Assert.Equal(new HashSet<float> { 0f, 1f }, handbrake);
+
+        handbrake.Clear();
+        trafficBike.position = V(60f, 100f);
+        trafficBike.eulerAngles = new Vector3(0f, 180f, 0f);
+        for (int i = 0; i < 12; i++)
+        {
+            World.Frames(1);
+            handbrake.Add(bike.AI_HANDBRAKE);
+        }
+        Assert.Equal(0f, bike.AI_BRAKE, 3);
+        Assert.Equal(new HashSet<float> { 0f }, handbrake);
     }
 
     [Fact]
@@ -142,6 +155,7 @@ public class AITests
     {
         World.Start();
         World.Round();
+        World.Run("move player 100 0 -95 0 30 0");
         Car.position = V(5f, -10f);
         Car.eulerAngles = new Vector3(0f, 45f, 0f);
         World.Run("wait 20");
@@ -156,6 +170,10 @@ public class AITests
 
         World.Run("wait 3");
         Assert.Equal(V(0f, -10f), Car.position);
+
+        // The player's own parked car is left alone.
+        Assert.Equal(new Vector3(100f, 0f, -95f), Motorcycle_Controller.playerCar.transform.position);
+        Assert.Equal(30f, Motorcycle_Controller.playerCar.transform.eulerAngles.y, 3);
     }
 
     [Fact]
@@ -169,7 +187,8 @@ public class AITests
         foreach (AIHandler ai in Object.FindObjectsOfType<AIHandler>())
         {
             if (ai.overrideTarget == null) continue;
-            Assert.Equal(ai.overrideTarget.transform.position, ai.StoredDestination);
+            if (ai.transform == Motorcycle_Controller.playerCar.transform) Assert.Equal(Vector3.zero, ai.StoredDestination);
+            else Assert.Equal(ai.overrideTarget.transform.position, ai.StoredDestination);
             drivers++;
         }
         Assert.Equal(4, drivers);
@@ -235,11 +254,10 @@ public class AITests
         World.Start();
         World.Round();
         AI.NavAgent.SetDestination(V(5f, 5f));
-        AI.AfterDestination = V(7f, 7f);
         AI.doDebug();
         Car.position = V(3f, 0f);
         World.Frames(30);
-        Vector3[] expected = { V(0f, 60f), V(5f, 5f), V(7f, 7f), V(0f, 60f), V(7f, 7f), V(5f, 5f) };
+        Vector3[] expected = { V(0f, 60f), V(5f, 5f), V(60f, 60f), V(0f, 60f), V(60f, 60f), V(5f, 5f) };
         for (int i = 0; i < 6; i++) Assert.Equal(expected[i], GameObject.Find("x_BEACON" + (i + 1)).transform.position);
     }
 

@@ -33,15 +33,38 @@ public class GarageTests
         Assert.False(Shown("GameCamera"));
         Transform turntable = GameObject.Find("named_turntable_parent").transform;
         Assert.Equal("Car_Taxi(Clone)", turntable.GetChild(1).name);
-        float angle = turntable.localEulerAngles.y;
         UISlider speed = GameObject.Find("slider_speed").GetComponent<UISlider>();
         float slider = speed.value;
-        World.Frames(30);
-        Assert.True(turntable.localEulerAngles.y > angle);
+        AssertTurns(turntable);
         Assert.InRange(speed.value, slider + 0.01f, 0.8f);
         Vector3 camera = GameObject.Find("GarageCamera").transform.position - turntable.GetChild(1).position;
         Assert.Equal(2f, camera.y, 3);
         Assert.Equal(6f, new Vector3(camera.x, 0, camera.z).magnitude, 3);
+
+        // Out of the garage, a level end and a retry: the new round ticks, and the garage shows the car again.
+        World.Run("click btn_back_normal");
+        World.Frames(2);
+        Screen_Manager.Instance.Element_MobileHUD();
+        GameManager.Instance.healthEnabled = true;
+        GameManager.Instance.updateHealth(0);
+        World.Frames(5);
+        Screen_Manager.Instance.Element_RetryLevel();
+        World.Run("wait 2.5");
+        Screen_Manager.Instance.Element_MobileHUD();
+        World.Frames(2);
+        Assert.Single(MissionManager.missions);
+        Screen_Manager.Instance.Screen_Garage();
+        World.Frames(2);
+        turntable = GameObject.Find("named_turntable_parent").transform;
+        Assert.Equal("Car_Taxi(Clone)", turntable.GetChild(1).name);
+        AssertTurns(turntable);
+    }
+
+    static void AssertTurns(Transform turntable)
+    {
+        float angle = turntable.localEulerAngles.y;
+        World.Frames(30);
+        Assert.True(turntable.localEulerAngles.y > angle);
     }
 
     [Fact]
@@ -97,6 +120,7 @@ public class GarageTests
         World.Run("click btn_playCar");
         World.Frames(2);
         Assert.Equal(2, GameManager.cachedVehicleID);
+        Assert.Equal(2, GameManager.Instance.selectedVehicle);
         Assert.Equal("Car_Taxi(Clone)", Motorcycle_Controller.playerCar.name);
         Assert.Contains("panels: Controls\n", World.Screen());
         Screen_Manager.Instance.Element_MobileHUD();
@@ -110,6 +134,12 @@ public class GarageTests
         World.Frames(2);
         Assert.Equal(2, GameManager.cachedVehicleID);
         Assert.Equal("Car_Taxi(Clone)", Motorcycle_Controller.playerCar.name);
+
+        // The next visit shows the car played, not the last one browsed.
+        Screen_Manager.Instance.Element_MobileHUD();
+        Screen_Manager.Instance.Screen_Garage();
+        World.Frames(2);
+        Assert.Equal(2, CarDisplay.currentCarID);
     }
 
     [Fact]
@@ -117,6 +147,7 @@ public class GarageTests
     {
         World.Start();
         PlayerPrefs.SetInt("mission_chase", (int)MissionHandler.CompletionTypes.ThreeStar);
+        Assert.Equal(0, CollectyCoin.totalStars);
         Garage();
         World.Run("click btn_next");
         Assert.True(Shown("btn_playCar"));

@@ -125,7 +125,8 @@ public class MinimapTests
         World.Run("move GameCamera 200 10 -195");
         World.Frames(1);
         UISprite[] arrows = Object.FindObjectsOfType<UISprite>();
-        Assert.Equal(3, arrows.Length);
+        Assert.Equal(4, arrows.Length);
+        Assert.Single(arrows, a => a.spriteName == "icon_garage_flag_PSD");
         Assert.Single(arrows, a => a.color == Color.blue);
         Assert.Equal(2, arrows.Count(a => a.color == Color.red));
 

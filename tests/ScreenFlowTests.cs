@@ -41,6 +41,19 @@ public class ScreenFlowTests
         World.Frames(2);
         Assert.Equal("panels: MobileHUD BonusText ComboText", Panels());
         Assert.True(StateManager.shouldThingsTick);
+
+        // A drift-city round reached through the vehicle selection ticks too, and registers the chase.
+        Screen_Manager.Instance.Screen_MainMenu();
+        World.Frames(5);
+        Screen_Manager.Instance.Screen_MainGame(false);
+        World.Frames(10);
+        Screen_Manager.Instance.Screen_VehicleSelection();
+        World.Frames(10);
+        Assert.Equal("scene_TheCity", Application.loadedLevelName);
+        Screen_Manager.Instance.Element_MobileHUD();
+        World.Frames(2);
+        Assert.True(StateManager.shouldThingsTick);
+        Assert.Single(MissionManager.missions);
     }
 
     [Fact]
@@ -64,7 +77,7 @@ public class ScreenFlowTests
         Assert.DoesNotContain("BackScreen", Panels());
         World.Run("key Escape");
         World.Run("click btn_rate");
-        Assert.Contains("OpenURL: http://play.google.com/store/apps/details?id=com.example.citydriver", World.Log);
+        Assert.Contains("OpenURL: http://play.google.com/store/apps/details?id=com.example.drivinggame", World.Log);
         World.Run("click btn_yes");
         Assert.True(EngineHost.quitRequested);
     }
@@ -189,6 +202,15 @@ public class ScreenFlowTests
         Assert.Equal(10, GameManager.Instance.score);
         Assert.Contains("label ScoreLabel: Score: 10", World.Screen());
         Assert.Equal(2, tween.timesPlayed);
+
+        // A new round's label starts at the new score.
+        GameManager.Instance.healthEnabled = true;
+        GameManager.Instance.updateHealth(0);
+        World.Frames(5);
+        Screen_Manager.Instance.Element_RetryLevel();
+        World.Run("wait 2.5");
+        Screen_Manager.Instance.Element_MobileHUD();
+        Assert.Contains("label ScoreLabel: Score: 0", World.Screen());
 
         World.Start();
         GameManager.Instance.stuntsEnabled = false;

@@ -81,7 +81,7 @@ public class IAB_Manager : MonoBehaviour
 
     public static bool boughtOneThing() { return bought.Count > 0; }
 
-    public static void markBoughtForTest(string productID) { bought.Add(productID); }
+    internal static void markBoughtForTest(string productID) { bought.Add(productID); }
 }
 
 public static class JarLoader
