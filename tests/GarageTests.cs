@@ -44,14 +44,7 @@ public class GarageTests
         // Out of the garage, a level end and a retry: the new round ticks, and the garage shows the car again.
         World.Run("click btn_back_normal");
         World.Frames(2);
-        Screen_Manager.Instance.Element_MobileHUD();
-        GameManager.Instance.healthEnabled = true;
-        GameManager.Instance.updateHealth(0);
-        World.Frames(5);
-        Screen_Manager.Instance.Element_RetryLevel();
-        World.Run("wait 2.5");
-        Screen_Manager.Instance.Element_MobileHUD();
-        World.Frames(2);
+        World.Retry();
         Assert.Single(MissionManager.missions);
         Screen_Manager.Instance.Screen_Garage();
         World.Frames(2);

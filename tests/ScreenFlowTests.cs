@@ -204,12 +204,7 @@ public class ScreenFlowTests
         Assert.Equal(2, tween.timesPlayed);
 
         // A new round's label starts at the new score.
-        GameManager.Instance.healthEnabled = true;
-        GameManager.Instance.updateHealth(0);
-        World.Frames(5);
-        Screen_Manager.Instance.Element_RetryLevel();
-        World.Run("wait 2.5");
-        Screen_Manager.Instance.Element_MobileHUD();
+        World.Retry();
         Assert.Contains("label ScoreLabel: Score: 0", World.Screen());
 
         World.Start();

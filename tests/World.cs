@@ -66,4 +66,16 @@ public static class World
         Screen_Manager.Instance.Element_MobileHUD();
         Frames(5);
     }
+
+    /// <summary>Ends the level with health on, retries, and goes on to the new round's HUD.</summary>
+    public static void Retry()
+    {
+        GameManager.Instance.healthEnabled = true;
+        GameManager.Instance.updateHealth(0);
+        Frames(5);
+        Screen_Manager.Instance.Element_RetryLevel();
+        Run("wait 2.5");
+        Screen_Manager.Instance.Element_MobileHUD();
+        Frames(2);
+    }
 }
