@@ -150,17 +150,12 @@ public static class Scenes
         mc._garageSliderAccel = figure - 0.1f;
         mc._garageSliderTraction = figure - 0.2f;
         go.AddComponent<CarMain>();
-        CarControl control = go.AddComponent<CarControl>();
-        AIHandler ai = Driver(go);
+        AIHandler ai = Driver(go, bike);
         ai.aggressiveDriving = true;
         ai.enabled = false;
         ai.NavGPS.enabled = false;
-        if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
-        else
-        {
-            ai.CarControlScript = control;
-            ai.CarDamageScript = go.AddComponent<CarDamage>();
-        }
+        // spawnVehicle sets CarControl on every vehicle, bikes too.
+        if (bike) go.AddComponent<CarControl>();
         go.AddComponent<CVehicle>();
         return go;
     }
@@ -253,18 +248,12 @@ public static class Scenes
         GameObject triggers = Make("CarTriggers", go.transform);
         triggers.tag = "CarTriggers";
         Trigger(triggers);
-        AIHandler ai = Driver(go);
+        AIHandler ai = Driver(go, bike);
         ai.currentWaypoint = ai.initialWaypoint = firstWaypoint;
-        if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
-        else
-        {
-            ai.CarControlScript = go.AddComponent<CarControl>();
-            ai.CarDamageScript = go.AddComponent<CarDamage>();
-        }
     }
 
-    /// <summary>An AI driver with its navigation agent and its GPS trail.</summary>
-    static AIHandler Driver(GameObject go)
+    /// <summary>An AI driver with its navigation agent, its GPS trail and the bike's or the car's controls.</summary>
+    static AIHandler Driver(GameObject go, bool bike)
     {
         NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
         AIHandler ai = go.AddComponent<AIHandler>();
@@ -273,6 +262,12 @@ public static class Scenes
         gps.NavAgent = agent;
         gps.SelfAI = ai;
         gps.GPSTrail = go.AddComponent<LineRenderer>();
+        if (bike) ai.bikeScript = go.AddComponent<BikeControl>();
+        else
+        {
+            ai.CarControlScript = go.AddComponent<CarControl>();
+            ai.CarDamageScript = go.AddComponent<CarDamage>();
+        }
         return ai;
     }
 
