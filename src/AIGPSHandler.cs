@@ -76,7 +76,7 @@ public class AIGPSHandler : MonoBehaviour {
 			return;
 		}
 
-		if (!GPSTrail.enabled && DrawLines) {
+		if (!GPSTrail.enabled) {
 			return;
 		}
 

@@ -281,9 +281,9 @@ public class AIHandler : MonoBehaviour {
 		if (aggressiveDriving) {
 			Vector3 forwardPosition = (StoredDestination - _transform.position).normalized;
 			Vector3 afterForwardPosition = (AfterDestination - StoredDestination).normalized;
-			// 0 when the next two legs are in line and 1 when they are at right angles; bikes
-			// brake harder as it grows.
-			angleBetweenWaypoints = 1.0f - Mathf.Abs(Vector3.Dot(forwardPosition, afterForwardPosition));
+			// 0 when the next two legs are in line, 1 when they are at right angles and 2 when the
+			// next leg turns back; bikes brake harder as it grows.
+			angleBetweenWaypoints = 1.0f - Vector3.Dot(forwardPosition, afterForwardPosition);
 		}
 
 		if (doBeacon) {

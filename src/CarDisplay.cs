@@ -319,7 +319,7 @@ public class CarDisplay : MonoBehaviour{
 		else if(unlocked)
 		{
 			btn_buy.gameObject.SetActive(false);
-			txt_unlocked.gameObject.SetActive(false);
+			txt_unlocked.gameObject.SetActive(true);
 			txt_bought.gameObject.SetActive(false);
 			txt_locked.gameObject.SetActive(false);
 

@@ -145,7 +145,7 @@ public class GameManager : MonoBehaviour {
                 return false;
             if (Instance.activeUIPrefabs.Count == 0)
                 return false;
-            return (Rooter.self.Controls_Prefab != null);
+            return Instance.activeUIPrefabs.Contains(Rooter.self.Controls_Prefab);
         }
     }
 
@@ -266,8 +266,7 @@ public class GameManager : MonoBehaviour {
 
     /// <summary>
     /// Sequence: mark the ad open, optionally push the loading panel, wait 2s, show the ad, wait
-    /// 0.3s, pop the panel. hideLastPrefab removes the top of the stack, so a panel pushed during
-    /// the wait would be removed in place of the loading panel.
+    /// 0.3s, take the loading panel down, wherever it stands on the stack.
     /// </summary>
     IEnumerator ShowInterstitial(bool ShowLoadScreen = false) {
         StateManager.advertOpened();
@@ -277,8 +276,10 @@ public class GameManager : MonoBehaviour {
         AdHandler.showInterstitialIfReady();
         interstitialPending = false;
         yield return new WaitForSeconds(0.3f);
-        if (ShowLoadScreen)
-            hideLastPrefab();
+        if (ShowLoadScreen) {
+            Rooter.self.LoadingAd_Prefab.SetActive(false);
+            activeUIPrefabs.Remove(Rooter.self.LoadingAd_Prefab);
+        }
         StateManager.advertClosed();
         // Clearing the flags re-arms the countdown messages for the next cycle.
         flashed0 = false;
@@ -389,11 +390,11 @@ public class GameManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Reactivates every listed panel, not only those in hiddenPrefabs, so panels that were
-    /// inactive before hideAllPrefabs come back too.
+    /// Reactivates only the panels in hiddenPrefabs, so panels that were inactive before
+    /// hideAllPrefabs stay hidden.
     /// </summary>
     public void unHideAllPrefabs() {
-        foreach (GameObject go in activeUIPrefabs)
+        foreach (GameObject go in hiddenPrefabs)
             go.SetActive(true);
         hiddenPrefabs.Clear();
     }
@@ -507,7 +508,7 @@ public class GameManager : MonoBehaviour {
                         } while (waitTime < adWaitTime && interstitialPending);
                     }
                 }
-                Screen_Manager.Instance.Screen_MainGame(false);
+                Screen_Manager.Instance.Screen_MainGame(Screen_Manager.currentlyStunt);
                 break;
             // First start goes through removeAllPrefabs and then the main menu setup, without a
             // scene load.

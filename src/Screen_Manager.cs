@@ -50,14 +50,14 @@ public class Screen_Manager : MonoBehaviour
         IAS_Manager.Instance.ResetMainBanners();
 
         // After the first load the city is already present, so only the controls screen is shown.
-        // The first load always loads the stunt city scene, whatever SCENE_NAME_CITY now holds.
+        // The first load loads the chosen city, SCENE_NAME_CITY.
         if (loadedOnce)
         {
             Element_ChangeControls();
         }
         else
         {
-            GameManager.Instance.loadScene(SCENE_NAME_STUNTCITY);
+            GameManager.Instance.loadScene(SCENE_NAME_CITY);
         }
     }
 

@@ -220,6 +220,13 @@ public class AITests
         World.Frames(5);
         Assert.False(gps.GPSTrail.enabled);
         Assert.True(AI.NavAgent.isStopped);
+
+        // Disabled before a new path is drawn, with line drawing off, it stays stopped too.
+        gps.SetDestination(V(0f, 0f));
+        gps.DrawLines = false;
+        gps.DisableGPS();
+        World.Frames(2);
+        Assert.True(AI.NavAgent.isStopped);
     }
 
     [Fact]

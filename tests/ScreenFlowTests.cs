@@ -42,11 +42,13 @@ public class ScreenFlowTests
         Assert.Equal("panels: MobileHUD BonusText ComboText", Panels());
         Assert.True(StateManager.shouldThingsTick);
 
-        // A drift-city round reached through the vehicle selection ticks too, and registers the chase.
+        // A drift-city round loads the drift city, and reached through the vehicle selection it ticks too
+        // and registers the chase.
         Screen_Manager.Instance.Screen_MainMenu();
         World.Frames(5);
         Screen_Manager.Instance.Screen_MainGame(false);
         World.Frames(10);
+        Assert.Equal("scene_TheCity", Application.loadedLevelName);
         Screen_Manager.Instance.Screen_VehicleSelection();
         World.Frames(10);
         Assert.Equal("scene_TheCity", Application.loadedLevelName);
@@ -188,7 +190,7 @@ public class ScreenFlowTests
         Assert.Equal("panels: MainMenu", Panels());
         Screen_Manager.Instance.Screen_VehicleSelection();
         World.Frames(10);
-        Assert.Equal("scene_TheCity", Application.loadedLevelName);
+        Assert.Equal("scene_TheCrazy", Application.loadedLevelName);
     }
 
     [Fact]
@@ -283,7 +285,7 @@ public class ScreenFlowTests
         g.hideAllPrefabs();
         Assert.Equal("panels:", Panels());
         g.unHideAllPrefabs();
-        Assert.Equal("panels: MainMenu Radio", Panels());
+        Assert.Equal("panels: Radio", Panels());
 
         g.removeAllPrefabs();
         Assert.Equal("panels:", Panels());
