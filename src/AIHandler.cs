@@ -274,9 +274,7 @@ public class AIHandler : MonoBehaviour {
 			
 		}
 		
-		float wantedAngle = relativeAngleToPoint(localWaypoints);
-				
-		WantedAngle = wantedAngle;
+		WantedAngle = relativeAngleToPoint(localWaypoints);
 
 		if (aggressiveDriving) {
 			Vector3 forwardPosition = (StoredDestination - _transform.position).normalized;
@@ -320,21 +318,15 @@ public class AIHandler : MonoBehaviour {
 		float magicAngle2 = 0.08f;
 		float BrakeTimer = 0.4f;
 		
-		bool BEHINDHIT = obstacleBehind || obstacleBehindLeft || obstacleBehindRight;
-		bool FRONTHIT = obastacleLeft || obstacleRight || obstacleInFront;
-
 		// Squared displacement per step over the step time, not a true speed; non-aggressive
 		// drivers use it directly as brake strength.
 		localSpeed = (lastPosition - _transform.position).sqrMagnitude / Time.fixedDeltaTime;
-		float velZ = transform.InverseTransformVector(rigidbody.velocity).z;
 		
 		bool headOnAngleOver45 = Mathf.Abs(headOnAngleSet) > 45f;
 		
 		thinksHeadOn = headOnAngleOver45;
 
 		BrakeTimer = localSpeed;
-		
-		bool extraCornerMagic = false;
 		
 		if (aggressiveDriving) {
 			magicAngle *= 2f;
@@ -408,11 +400,8 @@ public class AIHandler : MonoBehaviour {
 		}
 		
 		if (specialCase) {
-			float collFactor = 4f;
-			
 			if (close) {
 				WantedHandbrake = Random.value > 0.8f ? 0.5f : 0f;
-				collFactor = 8f;
 			}
 			
 			

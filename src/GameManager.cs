@@ -166,13 +166,13 @@ public class GameManager : MonoBehaviour {
     /// </summary>
     public static void DestroyPreview() {
 
-        GameObject[] array = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] array = FindObjectsOfType<GameObject>();
         int i = array.Length - 1;
         for (; i > -1; i--) {
             if (array[i] != null && array[i].name == "PreviewT4M")
-                DestroyImmediate(array[i] as GameObject);
+                DestroyImmediate(array[i]);
             if (array[i] != null && array[i].hideFlags != HideFlags.None)
-                DestroyImmediate(array[i] as GameObject);
+                DestroyImmediate(array[i]);
         }
     }
     // Use this for initialization
@@ -351,23 +351,22 @@ public class GameManager : MonoBehaviour {
     public void displayPrefab(GameObject inObject) {
         // Only objects with a positive instance ID are reparented under RootUI and scaled to 1;
         // the rest keep their parent and scale.
-        bool doScale = (inObject.GetInstanceID() > 0) ? true : false;
-        GameObject obs = inObject as GameObject;
+        bool doScale = inObject.GetInstanceID() > 0;
         // Panels survive scene loads, so they stay listed in activeUIPrefabs across loads until
         // removeAllPrefabs or hideLastPrefab deactivates them.
-        DontDestroyOnLoad(obs);
-        ObjectHide objData = obs.GetComponent<ObjectHide>();
+        DontDestroyOnLoad(inObject);
+        ObjectHide objData = inObject.GetComponent<ObjectHide>();
         if (objData != null) {
             objData.enabled = false;
         }
         if (objData != null)
             DestroyImmediate(objData);
-        obs.gameObject.SetActive(true);
+        inObject.SetActive(true);
         if (doScale) {
-            obs.transform.parent = RootUI.transform;
-            obs.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+            inObject.transform.parent = RootUI.transform;
+            inObject.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
         }
-        activeUIPrefabs.Add(obs);
+        activeUIPrefabs.Add(inObject);
         // Makes NGUI fully refresh panels and rects for 60 frames so the new panel lays out.
         UIPanel.fullUpdateFrames = 60;
         UIRect.fullUpdateFrames = 60;
@@ -447,7 +446,7 @@ public class GameManager : MonoBehaviour {
         if (levelName == "scene_Garage" || levelName == "scene_Debug") {
             Application.LoadLevel("scene_Main");
         } else if (levelName == "scene_TheCity" || levelName == "scene_TheCrazy") {
-            ass = Application.LoadLevelAsync(levelName) as AsyncOperation;
+            ass = Application.LoadLevelAsync(levelName);
             while (!ass.isDone)
                 yield return ass;
         } else {

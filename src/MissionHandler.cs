@@ -384,7 +384,7 @@ public class MissionHandler : MonoBehaviour {
 					if (otherIsFriendly) {
 						if (inputIsFriendly) {
 							if (inMission._targetController != null &&
-							    (inMission._targetController as Motorcycle_Controller).isBearer) {
+							    inMission._targetController.isBearer) {
 								if (doLog) { Debug.Log ("enemy bumped by player"); }
 
 								if (Time.time > lastSnagTime + 1f) {
@@ -411,7 +411,7 @@ public class MissionHandler : MonoBehaviour {
 
 									updateMarkers ();
 									playerTarget.setTarget (dropoffs_friendly [modWins].transform, false);
-									aiTarget.setTarget ((temp_bearer as MonoBehaviour).transform, false);
+									aiTarget.setTarget (temp_bearer.transform, false);
 									updateTargets ();
 
 									lastSnagTime = Time.time;
@@ -487,29 +487,27 @@ public class MissionHandler : MonoBehaviour {
 
 		GameObject thing = GameManager.spawnAndEnableCar (isFriendly ? GameManager.Instance.availableVehicles[id] : GameManager.Instance.opponentVehicles[id], false);	//even if it's friendly give it the same vehicle.
 
-		GameObject qq = thing;
-
 		//turn off player controller
 		//turn on ai controller
 		//indicate we're part of a team
 		//make sure we're doing the right things.
 
 
-		(qq.GetComponent<CarMain> ()).enabled = false;
-		qq.GetComponent<Motorcycle_Controller> ().isAI = true;
-		qq.GetComponent<Motorcycle_Controller> ().isInTeam = true;
-		qq.GetComponent<Motorcycle_Controller> ().isPlayerTeam = isFriendly;
+		thing.GetComponent<CarMain> ().enabled = false;
+		thing.GetComponent<Motorcycle_Controller> ().isAI = true;
+		thing.GetComponent<Motorcycle_Controller> ().isInTeam = true;
+		thing.GetComponent<Motorcycle_Controller> ().isPlayerTeam = isFriendly;
 
-		qq.GetComponent<CarControl> ().isAI = true;
-		(qq.GetComponent<AIHandler> ()).playerTeam = isFriendly;
+		thing.GetComponent<CarControl> ().isAI = true;
+		thing.GetComponent<AIHandler> ().playerTeam = isFriendly;
 
-		(qq.GetComponent<AIHandler> ()).enabled = true;
-		(qq.GetComponent<AIGPSHandler> ()).enabled = true;
+		thing.GetComponent<AIHandler> ().enabled = true;
+		thing.GetComponent<AIGPSHandler> ().enabled = true;
 
-		qq.GetComponent<CVehicle> ().isChaseBike = true;
+		thing.GetComponent<CVehicle> ().isChaseBike = true;
 
-		qq.GetComponent<CVehicle> ().updateFromSwitch = true;
-		(qq.GetComponent<CVehicle> ()).enabled = true;
+		thing.GetComponent<CVehicle> ().updateFromSwitch = true;
+		thing.GetComponent<CVehicle> ().enabled = true;
 
 		if (isFriendly) {
 			// The xF_ and xO_ prefixes tell friendly and opposing spawned cars apart in the
@@ -519,7 +517,7 @@ public class MissionHandler : MonoBehaviour {
 			thing.name = "xO_" + thing.name;
 		}
 
-		return qq.GetComponent<Motorcycle_Controller> ();
+		return thing.GetComponent<Motorcycle_Controller> ();
 	}
 
 	public void deSpawn() {

@@ -70,7 +70,7 @@ public class Screen_Manager : MonoBehaviour
     void log_garage()
     {
         float currTime = RealTime.time - lastGarageTime;
-        int intTime = (int)Mathf.CeilToInt(currTime);
+        int intTime = Mathf.CeilToInt(currTime);
     }
     
     public void openDebug()
