@@ -119,20 +119,20 @@ public class AIGPSHandler : MonoBehaviour {
 			GPSTrail.SetVertexCount(TrailPath.corners.Length);
 		}
 
-		float driftDistance = 0f;
+		float pathLength = 0f;
 		
 
 		for (int i=0; i<TrailPath.corners.Length; i++) {
 			
 
 			if (i > 0) {
-				driftDistance += Vector3.Distance(TrailPath.corners[i-1], TrailPath.corners[i]);
+				pathLength += Vector3.Distance(TrailPath.corners[i-1], TrailPath.corners[i]);
 			}
 
 			// Cumulative length after the first segment, i.e. the distance from the start corner
 			// to corner 1; with a single corner it keeps its previous value.
 			if (i == 1) {
-				DistToNextCorner = driftDistance;
+				DistToNextCorner = pathLength;
 			}
 
 			if (DrawLines) {

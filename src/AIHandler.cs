@@ -101,7 +101,7 @@ public class AIHandler : MonoBehaviour {
 	/// Does nothing until a player car exists, so AI vehicles stay frozen before the race starts.
 	/// </summary>
 	void FixedUpdate() {
-		ffc++;
+		fixedFrameCount++;
 		if (Motorcycle_Controller.playerCar == null) {
 			return;
 		}
@@ -207,12 +207,12 @@ public class AIHandler : MonoBehaviour {
 
 		if (aggressiveDriving && _myController != null && _myController.isBearer) {
 			//Rotate towards dest
-			float distAlpha = (StoredDestination - _transform.position).sqrMagnitude;
+			float bearerSqrDistance = (StoredDestination - _transform.position).sqrMagnitude;
 			// Squared distance, so this is within 20 units; the bearer is turned directly towards
 			// the destination as well as steered.
-			if (distAlpha < 400f) {
-				float angleA = relativeAngleToPoint(StoredDestination);
-				_transform.localEulerAngles += Vector3.up * Time.fixedDeltaTime * angleA * artificialTurnForce * 6.0f;
+			if (bearerSqrDistance < 400f) {
+				float angleToDestination = relativeAngleToPoint(StoredDestination);
+				_transform.localEulerAngles += Vector3.up * Time.fixedDeltaTime * angleToDestination * artificialTurnForce * 6.0f;
 			}
 		}
 
@@ -221,12 +221,12 @@ public class AIHandler : MonoBehaviour {
 		
 		// Squared radii: a waypoint counts as reached within 32 units for aggressive drivers and 5
 		// units otherwise.
-		float realTest = aggressiveDriving ? 32f*32f : 5f*5f;
-		bool close = testDistance < realTest;
+		float sqrReachRadius = aggressiveDriving ? 32f*32f : 5f*5f;
+		bool close = testDistance < sqrReachRadius;
 		
 		// Checking only every seventh physics step stops several waypoint increments while still
 		// inside the radius.
-		if (close && ffc%7 == 0) {
+		if (close && fixedFrameCount%7 == 0) {
 			updateReason = reasonType.nearCorner;
 		}
 		
@@ -316,7 +316,7 @@ public class AIHandler : MonoBehaviour {
 		
 		float magicAngle = 0.44f;
 		float magicAngle2 = 0.08f;
-		float BrakeTimer = 0.4f;
+		float brakeAmount = 0.4f;
 		
 		// Squared displacement per step over the step time, not a true speed; non-aggressive
 		// drivers use it directly as brake strength.
@@ -326,42 +326,42 @@ public class AIHandler : MonoBehaviour {
 		
 		thinksHeadOn = headOnAngleOver45;
 
-		BrakeTimer = localSpeed;
+		brakeAmount = localSpeed;
 		
 		if (aggressiveDriving) {
 			magicAngle *= 2f;
 			magicAngle2 *= 2f;
-			BrakeTimer = 0;
+			brakeAmount = 0;
 		}
 		
 		if (!IsStillReversing) {
 		
 		
-		if (obstacleInFront && !obastacleLeft && !obstacleRight) {
+		if (obstacleInFront && !obstacleLeft && !obstacleRight) {
 
-			WantedBrake = BrakeTimer;
+			WantedBrake = brakeAmount;
 			
 			if (headOnAngleOver45) {
 				WantedAngle = magicAngle;
 			}
 			
-		} else if (obastacleLeft || obstacleRight) {
+		} else if (obstacleLeft || obstacleRight) {
 			
-			if (obastacleLeft && !obstacleRight) {
+			if (obstacleLeft && !obstacleRight) {
 				
 				if (headOnAngleOver45) {
 					WantedAngle = magicAngle;
-					WantedBrake = BrakeTimer;
+					WantedBrake = brakeAmount;
 				} else {
-					WantedBrake = BrakeTimer;
+					WantedBrake = brakeAmount;
 				}
-			} else if (obstacleRight && !obastacleLeft) {
+			} else if (obstacleRight && !obstacleLeft) {
 				
 				if (headOnAngleOver45) {
 					WantedAngle = -magicAngle;
-					WantedBrake = BrakeTimer;
+					WantedBrake = brakeAmount;
 				} else {
-					WantedBrake = BrakeTimer;
+					WantedBrake = brakeAmount;
 				}
 			}
 			
@@ -378,28 +378,28 @@ public class AIHandler : MonoBehaviour {
 			WantedAngle = reverseAngle;
 		}
 		
-		bool magicFlag = false;
+		bool brakeOnSharpSteer = false;
 		
 		if (bikeScript != null) {
-			magicFlag = true;
+			brakeOnSharpSteer = true;
 		}
 		
 		if (!aggressiveDriving) {
-			magicFlag = true;
+			brakeOnSharpSteer = true;
 		}
 		
 		// For bikes or calm drivers a sharp steer adds brake, capped at 0.14.
-		if (Mathf.Abs(WantedAngle) > 0.2f && magicFlag) {
+		if (Mathf.Abs(WantedAngle) > 0.2f && brakeOnSharpSteer) {
 			WantedBrake = Mathf.Clamp(Mathf.Abs(localSpeed * 0.4f),0f,(0.08f + 0.06f));
 		}
 		
-		bool specialCase = false;
+		bool aggressiveCar = false;
 		
 		if (CarControlScript != null && aggressiveDriving) {
-			specialCase = true;
+			aggressiveCar = true;
 		}
 		
-		if (specialCase) {
+		if (aggressiveCar) {
 			if (close) {
 				WantedHandbrake = Random.value > 0.8f ? 0.5f : 0f;
 			}
@@ -426,12 +426,12 @@ public class AIHandler : MonoBehaviour {
 		
 		// Every 3 seconds an aggressive driver that moved less than about 1.4 units (squared 2) is
 		// recovered.
-		bool thirsholdPassed = Time.time > lastStuckCheckTime + 3f;
+		bool stuckCheckDue = Time.time > lastStuckCheckTime + 3f;
 		
-		if (aggressiveDriving && thirsholdPassed) {
+		if (aggressiveDriving && stuckCheckDue) {
 			lastStuckCheckTime = Time.time;
-			float target = (lastStuckCheckPosition - transform.position).sqrMagnitude;
-			if (target < 2f) {
+			float sqrMoved = (lastStuckCheckPosition - transform.position).sqrMagnitude;
+			if (sqrMoved < 2f) {
 				
 				if (Time.time < lastRestoredTime + 20f) {
 					Debug.Log("recover + position");
@@ -523,7 +523,7 @@ public class AIHandler : MonoBehaviour {
 	}
 	
 	public bool obstacleInFront;
-	public bool obastacleLeft;
+	public bool obstacleLeft;
 	public bool obstacleRight;
 	public bool obstacleBehind;
 	public bool obstacleBehindLeft;
@@ -541,7 +541,7 @@ public class AIHandler : MonoBehaviour {
 	/// </summary>
 	public void ProcessTriggers() {
 		obstacleInFront = false;
-		obastacleLeft = false;
+		obstacleLeft = false;
 		obstacleRight = false;
 		obstacleBehind = false;
 		obstacleBehindLeft = false;
@@ -563,7 +563,7 @@ public class AIHandler : MonoBehaviour {
 		if (vectLocal.z > -0.2f) {
 			//front
 			
-			if (!obastacleLeft && !obstacleRight) {
+			if (!obstacleLeft && !obstacleRight) {
 				obstacleInFront = true;
 				if (headOnAngleSet == 0f) {
 					headOnAngleSet = roughAngleDelta(co);
@@ -571,7 +571,7 @@ public class AIHandler : MonoBehaviour {
 			}
 			
 			if (vectLocal.x < -0.64) {
-				obastacleLeft = true;
+				obstacleLeft = true;
 				if (headOnAngleSet == 0f) {
 					headOnAngleSet = roughAngleDelta(co);
 				}
@@ -648,7 +648,7 @@ public class AIHandler : MonoBehaviour {
 
 	bool freeEverything;
 
-	int ffc;
+	int fixedFrameCount;
 
 	public float artificialTurnForce = 200f;
 

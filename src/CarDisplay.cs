@@ -226,14 +226,14 @@ public class CarDisplay : MonoBehaviour{
 			
 			// The camera turns only part of the way toward its look-at target each frame, which
 			// smooths its rotation.
-			Quaternion q = GarageCamera.self.transform.rotation;
+			Quaternion startRotation = GarageCamera.self.transform.rotation;
 			
 			GarageCamera.self.transform.LookAt(spawnPoint.transform.position + Vector3.up * cachedController._garageCameraTargHeight);
 			
-			Quaternion x = GarageCamera.self.transform.rotation;
-			GarageCamera.self.transform.rotation = q;
+			Quaternion lookRotation = GarageCamera.self.transform.rotation;
+			GarageCamera.self.transform.rotation = startRotation;
 			
-			GarageCamera.self.transform.rotation = Quaternion.Lerp(q, x, Time.deltaTime * 4.0f);
+			GarageCamera.self.transform.rotation = Quaternion.Lerp(startRotation, lookRotation, Time.deltaTime * 4.0f);
 		}
 	}
 	

@@ -376,10 +376,10 @@ public class GameManager : MonoBehaviour {
     /// Treats activeUIPrefabs as a stack; popping an empty stack only logs.
     /// </summary>
     public void hideLastPrefab() {
-        int cookie = activeUIPrefabs.Count - 1;
-        if (cookie >= 0) {
-            activeUIPrefabs[cookie].SetActive(false);
-            activeUIPrefabs.RemoveAt(cookie);
+        int lastIndex = activeUIPrefabs.Count - 1;
+        if (lastIndex >= 0) {
+            activeUIPrefabs[lastIndex].SetActive(false);
+            activeUIPrefabs.RemoveAt(lastIndex);
             if (isRadioOpen) {
                 isRadioOpen = false;
             }
@@ -427,7 +427,7 @@ public class GameManager : MonoBehaviour {
             Instance.Log("Attempted to load invalid scene! (" + levelName + ")");
     }
 
-    public AsyncOperation ass;
+    public AsyncOperation asyncLoad;
 
     /// <summary>
     /// The two end-of-frame waits let the loading panel render before a blocking LoadLevel stalls
@@ -446,13 +446,13 @@ public class GameManager : MonoBehaviour {
         if (levelName == "scene_Garage" || levelName == "scene_Debug") {
             Application.LoadLevel("scene_Main");
         } else if (levelName == "scene_TheCity" || levelName == "scene_TheCrazy") {
-            ass = Application.LoadLevelAsync(levelName);
-            while (!ass.isDone)
-                yield return ass;
+            asyncLoad = Application.LoadLevelAsync(levelName);
+            while (!asyncLoad.isDone)
+                yield return asyncLoad;
         } else {
             Application.LoadLevel(levelName);
         }
-        ass = null;
+        asyncLoad = null;
         yield return null;
         // Clears the loading panel and anything else on the stack before the scene's own dialogs
         // are pushed.

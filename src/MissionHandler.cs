@@ -73,7 +73,7 @@ public class MissionHandler : MonoBehaviour {
 	private float lastSnagTime;
 	private float lastStateChangeTime;
 
-	private Motorcycle_Controller temp_bearer;
+	private Motorcycle_Controller _bearer;
 
 	public int myGroup;
 
@@ -171,7 +171,7 @@ public class MissionHandler : MonoBehaviour {
 
 	public Motorcycle_Controller bearer {
 		get {
-			return temp_bearer;
+			return _bearer;
 		}
 	}
 
@@ -226,11 +226,11 @@ public class MissionHandler : MonoBehaviour {
 				MissionManager.playClip (MissionManager.MissionSounds.popcone);
 
 				//flip who's front and drive team.
-				if (temp_bearer != null) {
-					temp_bearer.isBearer = false;
+				if (_bearer != null) {
+					_bearer.isBearer = false;
 				}
 				inController.isBearer = true;
-				temp_bearer = inController;
+				_bearer = inController;
 
 				if (!inController.isAI) {
 					inController.boostTime = boostTime;
@@ -294,9 +294,9 @@ public class MissionHandler : MonoBehaviour {
 
 				MissionManager.playClip (MissionManager.MissionSounds.popcone);
 
-				// temp_bearer must be set here. Only the get_contraband branch moves into this
+				// _bearer must be set here. Only the get_contraband branch moves into this
 				// state, and it always assigns a bearer first.
-				bool bearerIsFriendly = temp_bearer.isPlayerTeam;
+				bool bearerIsFriendly = _bearer.isPlayerTeam;
 				bool otherIsFriendly = inController.isPlayerTeam;
 				bool inputIsFriendly = inMission.isFriendly;
 
@@ -343,12 +343,12 @@ public class MissionHandler : MonoBehaviour {
 									Instructor.flash ("Knock it off them!");
 
 									//change hands
-									temp_bearer.isBearer = false;
+									_bearer.isBearer = false;
 									inController.isBearer = true;
-									temp_bearer = inController;
+									_bearer = inController;
 
 									updateMarkers ();
-									playerTarget.setTarget (temp_bearer.transform, false);
+									playerTarget.setTarget (_bearer.transform, false);
 									aiTarget.setTarget (dropoffs_others [modWins].transform, false);
 									updateTargets ();
 
@@ -405,13 +405,13 @@ public class MissionHandler : MonoBehaviour {
 									}
 
 									//change hands
-									temp_bearer.isBearer = false;
+									_bearer.isBearer = false;
 									inController.isBearer = true;
-									temp_bearer = inController;
+									_bearer = inController;
 
 									updateMarkers ();
 									playerTarget.setTarget (dropoffs_friendly [modWins].transform, false);
-									aiTarget.setTarget (temp_bearer.transform, false);
+									aiTarget.setTarget (_bearer.transform, false);
 									updateTargets ();
 
 									lastSnagTime = Time.time;
@@ -438,7 +438,7 @@ public class MissionHandler : MonoBehaviour {
 
 					currentHighestScore = playerScore > enemyScore ? playerScore : enemyScore;
 
-					temp_bearer.isBearer = false;
+					_bearer.isBearer = false;
 
 					currentState = MissionState.state_get_contraband;
 
@@ -549,11 +549,11 @@ public class MissionHandler : MonoBehaviour {
 	/// allotedTime 100 and begin at t=20, a call at t=130 returns 0.
 	/// </summary>
 	public float getTimeLeft() {
-		float ti = Time.time - _startTime;
-		float le = allotedTime - ti;
+		float elapsed = Time.time - _startTime;
+		float timeLeft = allotedTime - elapsed;
 
-		if (le < 0f) {
-			le = 0f;
+		if (timeLeft < 0f) {
+			timeLeft = 0f;
 
 			//mission should end here 'cus car was too slow.
 			notifyTimeRanOut ();
@@ -561,9 +561,9 @@ public class MissionHandler : MonoBehaviour {
 
 		// Kept so preFinishTime can return the last value without running the time-out check
 		// again.
-		_preFinishTime = le;
+		_preFinishTime = timeLeft;
 
-		return le;
+		return timeLeft;
 	}
 
 	public float preFinishTime() {

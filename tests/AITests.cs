@@ -131,7 +131,7 @@ public class AITests
         Assert.Equal(0f, Inputs.steerInput);
         Assert.Equal(1f, Inputs.brakeInput);
         Obstacle(-3f, 15f, 180f);
-        Assert.True(AI.obastacleLeft);
+        Assert.True(AI.obstacleLeft);
         Assert.Equal(0.44f, Inputs.steerInput, 3);
         Obstacle(3f, 15f, 180f);
         Assert.True(AI.obstacleRight);
