@@ -291,7 +291,7 @@ public class Screen_Manager : MonoBehaviour
         }
         else
         {
-            // This branch never clears isRadioOpen, so the next toggle also takes this branch.
+            // hideLastPrefab clears isRadioOpen, so the next toggle opens the radio again.
             GameManager.Instance.hideLastPrefab();
             GoogleAnalytics.Instance.LogEvent ("Radio Show/Hide", "Radio Hidden");
         }
